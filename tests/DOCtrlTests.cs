@@ -1,0 +1,164 @@
+using System;
+using System.Reflection;
+using System.Windows.Forms;
+
+using EldaNix;
+using LANNOTRA;
+using Stubs;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The panel's jobs, each through a DOCtrl joined to the stand-in module as Program joins it.
+    /// </summary>
+    public class DOCtrlTests : IDisposable
+    {
+        private Device device = new Device(0x01, 0);
+        private int port;
+        private Form form = new Form();
+
+        public DOCtrlTests()
+        {
+            this.port = this.device.Start(0);
+        }
+
+        public void Dispose()
+        {
+            this.form.Dispose();
+            this.device.Stop();
+        }
+
+        private DOCtrl Show(string id, short doCh, int useProtocol = 0, bool autoConfig = false, bool remote8K = false, bool offline = false)
+        {
+            CModule module = new CModule();
+            module.ID = id;
+            module.doCh = doCh;
+            module.address = 0x01;
+            module.autoConfig = autoConfig;
+            module.remote8K = remote8K;
+            CIO io = new CIO();
+            io.module = module;
+            io.useProtocol = useProtocol;
+            io.isOffline = offline;
+            io.Open("127.0.0.1", this.port);
+            DOCtrl panel = new DOCtrl(io, io.isOffline);
+            this.form.Controls.Add(panel);
+            this.form.Show();
+            return panel;
+        }
+
+        private static string Text(DOCtrl panel, string name)
+        {
+            return panel.Controls[name].Text;
+        }
+
+        private static CheckBox Channel(DOCtrl panel, int i)
+        {
+            return (CheckBox)panel.Controls["DO" + i];
+        }
+
+        // As a user's click: toggles the box and raises Click.
+        private static void Click(CheckBox box)
+        {
+            typeof(CheckBox).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { EventArgs.Empty });
+        }
+
+        [Fact]
+        public void StatusShowsTheModuleWordAndItsChannels()
+        {
+            this.device.doWord = 9;
+            DOCtrl panel = this.Show("7060", 8);
+            panel.UpdateDO();
+
+            Assert.Equal("9", Text(panel, "lbDODeci"));
+            Assert.Equal("00000009h", Text(panel, "lbDOHex"));
+            for (int i = 0; i < 8; i++)
+            {
+                Assert.Equal(i == 0 || i == 3, Channel(panel, i).Checked);
+            }
+        }
+
+        [Fact]
+        public void AutoConfigStatusShowsHexWithPrefixAndTurnsTheButtonsOff()
+        {
+            this.device.doWord = 9;
+            DOCtrl panel = this.Show("7060", 8, autoConfig: true);
+            panel.UpdateDO();
+
+            Assert.Equal("0x00000009", Text(panel, "lbDOHex"));
+            Assert.True(Channel(panel, 3).Checked);
+            Assert.False(panel.Controls["btnPowerOn"].Enabled);
+            Assert.False(panel.Controls["btnSafeValue"].Enabled);
+        }
+
+        [Fact]
+        public void SwitchingAChannelWritesTheWholeWord()
+        {
+            DOCtrl panel = this.Show("7060", 8);
+            panel.UpdateDO();
+            Click(Channel(panel, 0));
+            Click(Channel(panel, 3));
+
+            Assert.Equal(9u, this.device.doWord);
+            Assert.Equal("@0100000009", this.device.commands[this.device.commands.Count - 1]);
+        }
+
+        [Fact]
+        public void SwitchingAChannelWithAProtocolWritesThatChannel()
+        {
+            this.device.doWord = 1;
+            DOCtrl panel = this.Show("7060", 8, useProtocol: 1);
+            panel.UpdateDO();
+            Click(Channel(panel, 2));
+
+            Assert.Equal(5u, this.device.doWord);
+            Assert.Equal("#0110201", this.device.commands[this.device.commands.Count - 1]);
+        }
+
+        [Fact]
+        public void SwitchingAChannelOfflineKeepsTheWordLocally()
+        {
+            DOCtrl panel = this.Show("7060", 8, offline: true);
+            Click(Channel(panel, 1));
+            Channel(panel, 1).Checked = false;
+            panel.UpdateDO();
+
+            Assert.Empty(this.device.commands);
+            Assert.Equal("2", Text(panel, "lbDODeci"));
+            Assert.True(Channel(panel, 1).Checked);
+        }
+
+        [Fact]
+        public void AFailedStartIsReported()
+        {
+            string title = null;
+            Action<string, string> listen = (message, caption) => title = caption;
+            EventCenter.Raised += listen;
+            try
+            {
+                this.Show("7", 8);
+            }
+            finally
+            {
+                EventCenter.Raised -= listen;
+            }
+
+            Assert.Equal("Init DO failed ", title);
+        }
+
+        [Fact]
+        public void ARefreshWithoutTheModuleKeepsTheDisplay()
+        {
+            this.device.doWord = 9;
+            DOCtrl panel = this.Show("7060", 8);
+            panel.UpdateDO();
+            this.device.Stop();
+            this.device.doWord = 2;
+            panel.UpdateDO();
+
+            Assert.Equal("9", Text(panel, "lbDODeci"));
+            Assert.True(Channel(panel, 3).Checked);
+        }
+    }
+}
