@@ -811,6 +811,8 @@ namespace LANNOTRA
             {
                 this.powerONValue = powerONValue;
                 this.safeValue = safeValue;
+                Protocol.toBinary(powerONValue, DOCh, this.powerOnBit);
+                Protocol.toBinary(safeValue, DOCh, this.safeBit);
 				this.lbPowerDeci.Text = powerONValue.ToString();
 				this.lbPowerHex.Text = powerONValue.ToString("X8") + "h";
                 this.lbSafeDeci.Text = safeValue.ToString();

@@ -160,5 +160,87 @@ namespace Tests
             Assert.Equal("9", Text(panel, "lbDODeci"));
             Assert.True(Channel(panel, 3).Checked);
         }
+
+        [Fact]
+        public void PowerOnAndSafeValuesAreSetFromTheCurrentDO()
+        {
+            this.device.powerOnWord = 3;
+            this.device.safeWord = 6;
+            DOCtrl panel = this.Show("7060", 8);
+            Assert.Equal("3", Text(panel, "lbPowerDeci"));
+            Assert.Equal("00000006h", Text(panel, "lbSafeHex"));
+
+            this.device.doWord = 5;
+            panel.UpdateDO();
+            ((Button)panel.Controls["btnPowerOn"]).PerformClick();
+            Assert.Equal(5u, this.device.powerOnWord);
+            Assert.Equal("5", Text(panel, "lbPowerDeci"));
+            Assert.Equal("00000005h", Text(panel, "lbPowerHex"));
+
+            this.device.doWord = 4;
+            panel.UpdateDO();
+            ((Button)panel.Controls["btnSafeValue"]).PerformClick();
+            Assert.Equal(4u, this.device.safeWord);
+            Assert.Equal("4", Text(panel, "lbSafeDeci"));
+            Assert.Equal("00000004h", Text(panel, "lbSafeHex"));
+        }
+
+        [Fact]
+        public void SettingOneValueOfA7024UKeepsTheOther()
+        {
+            this.device.safeWord = 5;
+            DOCtrl panel = this.Show("7024U", 4);
+            Assert.Equal("5", Text(panel, "lbSafeDeci"));
+
+            this.device.doWord = 3;
+            panel.UpdateDO();
+            ((Button)panel.Controls["btnPowerOn"]).PerformClick();
+
+            Assert.Equal(3u, this.device.powerOnWord);
+            Assert.Equal(5u, this.device.safeWord);
+            Assert.Equal("3", Text(panel, "lbPowerDeci"));
+            Assert.Equal("5", Text(panel, "lbSafeDeci"));
+        }
+
+        [Fact]
+        public void EnablePowerOnValueFollowsTheRemote8KModule()
+        {
+            this.device.powerOnEnabled = true;
+            DOCtrl panel = this.Show("7060", 8, remote8K: true);
+            CheckBox enable = (CheckBox)panel.Controls["ckEnablePowerON"];
+            Control powerOn = panel.Controls["btnPowerOn"];
+            Assert.True(enable.Checked);
+            Assert.DoesNotContain(this.device.commands, command => command.StartsWith("~015") || command == "~0160");
+
+            Click(enable);
+            Assert.False(this.device.powerOnEnabled);
+            Assert.Equal("~0160", this.device.commands[this.device.commands.Count - 2]);
+            panel.UpdateDO();
+            Assert.False(enable.Checked);
+            Assert.False(powerOn.Enabled);
+
+            this.device.doWord = 6;
+            panel.UpdateDO();
+            Click(enable);
+            Assert.True(this.device.powerOnEnabled);
+            Assert.Equal(6u, this.device.powerOnWord);
+            panel.UpdateDO();
+            Assert.True(enable.Checked);
+            Assert.True(powerOn.Enabled);
+        }
+
+        [Fact]
+        public void ValuesStayWhenTheModuleDoesNotAnswer()
+        {
+            this.device.powerOnWord = 3;
+            this.device.safeWord = 6;
+            DOCtrl panel = this.Show("7060", 8);
+            this.device.Stop();
+            ((Button)panel.Controls["btnPowerOn"]).PerformClick();
+            ((Button)panel.Controls["btnSafeValue"]).PerformClick();
+
+            Assert.Equal("3", Text(panel, "lbPowerDeci"));
+            Assert.Equal("00000006h", Text(panel, "lbSafeHex"));
+        }
     }
 }
