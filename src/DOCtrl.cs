@@ -587,10 +587,9 @@ namespace LANNOTRA
 
         public void EnableAlarmLock(byte[] lockBit)
         {
+            lockOutput = false;
             for (int i = 0; i < gIO.module.doCh; i++)
             {
-                // lockOutput ends up reflecting only the last channel, not whether any channel is
-                // locked.
                 if (lockBit[i] == 1)
                 {
                     lockOutput = true;
@@ -598,7 +597,6 @@ namespace LANNOTRA
                 }
                 else
                 {
-                    lockOutput = false;
                     btnDO[i].Enabled = true;
                 }
             }

@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.Reflection;
 using System.Windows.Forms;
 
@@ -241,6 +242,81 @@ namespace Tests
 
             Assert.Equal("3", Text(panel, "lbPowerDeci"));
             Assert.Equal("00000006h", Text(panel, "lbSafeHex"));
+        }
+
+        [Fact]
+        public void A7046ShowsItsPWMModesAndWiring()
+        {
+            this.device.pwmGroup0 = 3;
+            this.device.pwmGroup1 = 5;
+            this.device.wiringWord = 0x8001;
+            DOCtrl panel = this.Show("7046", 16);
+            ComboBox group0 = (ComboBox)panel.Controls["cboGroup0"];
+            ComboBox group1 = (ComboBox)panel.Controls["cboGroup1"];
+            Assert.True(panel.Controls["lbPWMMode"].Visible);
+            Assert.Equal(3, group0.SelectedIndex);
+            Assert.Equal(5, group1.SelectedIndex);
+            Assert.Equal(new[] { "$01P", "~014P", "~014S" }, this.device.commands);
+
+            group0.SelectedIndex = 2;
+            Assert.Equal(2, this.device.pwmGroup0);
+            Assert.Equal(5, this.device.pwmGroup1);
+            Assert.Equal("$01P", this.device.commands[this.device.commands.Count - 1]);
+
+            panel.UpdateDO();
+            Label[] wiring = new Label[16];
+            for (int i = 0; i < 16; i++)
+            {
+                wiring[i] = (Label)panel.Controls.Find("DO" + i, false)[1];
+            }
+            Assert.Equal("Open", wiring[0].Text);
+            Assert.Equal(Color.Red, wiring[0].BackColor);
+            Assert.Equal("Close", wiring[1].Text);
+            Assert.Equal("Open", wiring[15].Text);
+        }
+
+        [Fact]
+        public void AClearedPWMListIsRefused()
+        {
+            this.device.pwmGroup0 = 3;
+            DOCtrl panel = this.Show("7046", 16);
+            ComboBox group0 = (ComboBox)panel.Controls["cboGroup0"];
+            group0.SelectedIndex = -1;
+
+            Assert.Equal("$01PFF00", this.device.commands[this.device.commands.Count - 1]);
+            Assert.Equal(3, this.device.pwmGroup0);
+            Assert.Equal(-1, group0.SelectedIndex);
+        }
+
+        [Fact]
+        public void AlarmLockGreysLockedChannelsAndTurnsTheButtonsOff()
+        {
+            DOCtrl panel = this.Show("7060", 8);
+            byte[] lockBit = new byte[8];
+            lockBit[0] = 1;
+            panel.EnableAlarmLock(lockBit);
+            Assert.False(Channel(panel, 0).Enabled);
+            Assert.True(Channel(panel, 1).Enabled);
+
+            panel.UpdateDO();
+            Assert.False(panel.Controls["btnPowerOn"].Enabled);
+            Assert.False(panel.Controls["btnSafeValue"].Enabled);
+        }
+
+        [Fact]
+        public void LayoutsFollowTheModule()
+        {
+            DOCtrl relay = this.Show("PIR130", 8);
+            Assert.Equal("Relay Status", Text(relay, "lbDOStatus"));
+            Assert.False(relay.Controls["btnPowerOn"].Visible);
+            Assert.False(relay.Controls["btnSafeValue"].Visible);
+            Assert.False(Channel(relay, 0).Enabled);
+
+            DOCtrl lc101 = this.Show("LC101", 8);
+            Assert.True(lc101.Controls["btnPowerOn"].Visible);
+            Assert.False(lc101.Controls["btnSafeValue"].Visible);
+            Assert.False(this.Show("XV107", 8).Controls["btnSafeValue"].Visible);
+            Assert.True(this.Show("7060", 8).Controls["btnSafeValue"].Visible);
         }
     }
 }
