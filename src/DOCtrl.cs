@@ -352,7 +352,6 @@ namespace LANNOTRA
 			try
 			{
 				int startX = 20;
-                int startY = 65;
                 int width = 15;
                 int height = 22;
 
@@ -480,7 +479,6 @@ namespace LANNOTRA
                 if (OffLineFlag)
                 {
                     short cmdResult = 0;
-                    uint safeValue = 0;
                     uint powerONValue = 0;
                     byte[] powerOnBit = new byte[DOCh];
                     CmdDebug cmdDebug = new CmdDebug("GetDOPowerON");
@@ -553,9 +551,8 @@ namespace LANNOTRA
                 return;
             }//end if
 
-			short result = 0 ,resultBit =0;
-			CmdDebug cmdDebug = new CmdDebug("");
-            cmdDebug = new CmdDebug("DO_");
+			short resultBit =0;
+			CmdDebug cmdDebug = new CmdDebug("DO_");
             uint doValue = 0;
             short ch =  short.Parse (((CheckBox)(sender)).Tag.ToString());
 
@@ -605,10 +602,8 @@ namespace LANNOTRA
 		public void UpdateDO()
 		{
             short cmdResult = 0;
-            uint ioValue = 0;
-            uint boolValue = 0;
             uint AI = 0;
-            CmdDebug cmdDebug = new CmdDebug("GetPower_Safe_AI");
+            CmdDebug cmdDebug;
             byte[] wiringStatus = new byte[DOCh];
 
             if (gIO.module.autoConfig && !OffLineFlag && !gIO.isOffline)
@@ -754,7 +749,6 @@ namespace LANNOTRA
 
         private void LoadSafe()
         {
-            uint getValue = 0;
             uint safeValue = 0;
             byte[] bits = new byte[DOCh];
             CmdDebug cmdDebug;
@@ -779,7 +773,6 @@ namespace LANNOTRA
         {
             short cmdResult = 0;
             uint getValue = 0;
-            uint alPowerOnValue = 0;
             byte[] bits = new byte[DOCh];
             CmdDebug cmdDebug;
 
@@ -835,18 +828,9 @@ namespace LANNOTRA
 
             for (i = 0; i < DOCh; i++)
             {
-                // doValue and powerONValue are built the same way from the current channel states;
-                // the value stored is whatever is shown on screen now.
+                // The value stored is whatever is shown on screen now.
                 doValue += (uint)(doBit[i] << i);
             }
-
-            uint powerONValue = 0;
-
-            for (i = 0; i < DOCh; i++)
-            {
-                powerONValue += (uint)(doBit[i] << i);
-            }
-
 
             if (gIO.module.ID == "7024U")
             {
@@ -871,13 +855,6 @@ namespace LANNOTRA
             int i = 0;
             short result = 0;
             CmdDebug cmdDebug = new CmdDebug("SetDO_SafeValue");
-            uint doValue = 0;
-
-            for (i = 0; i < DOCh; i++)
-            {
-                doValue += (uint)(doBit[i] << i);
-            }
-
             uint safeValue = 0;
 
             for (i = 0; i < DOCh; i++)
