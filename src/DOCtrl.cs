@@ -602,7 +602,7 @@ namespace LANNOTRA
 		public void UpdateDO()
 		{
             short cmdResult = 0;
-            uint AI = 0;
+            uint wiringWord = 0;
             CmdDebug cmdDebug;
             byte[] wiringStatus = new byte[DOCh];
 
@@ -712,7 +712,7 @@ namespace LANNOTRA
             if (gIO.module.ID == "7046")
             {
                 cmdDebug = new CmdDebug("GetChWiringStatus");
-                cmdResult = AOProtocol.GetChWiringStatus(this.gIO, ref cmdDebug, ref AI, wiringStatus);
+                cmdResult = AOProtocol.GetChWiringStatus(this.gIO, ref cmdDebug, ref wiringWord, wiringStatus);
 
                 if (cmdResult == 0)
                 {
